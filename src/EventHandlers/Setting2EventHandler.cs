@@ -1,11 +1,8 @@
 using GenericSetup.BundleResource.OutsideCatering;
 using GenericSetup.EventHandlers;
-using GenericSetup.EventHandlers.Interfaces;
-using GenericSetup.EventHandlers.Models;
-using GenericSetup.View;
-using GenericSetup.ViewModels;
-using GenericSetup.ViewModels.Interfaces;
-using GenericSetup.Wrappers.Sciter;
+using GenericSetup;
+using GenericSetup.DOM;
+using H2OSciter;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
