@@ -42,6 +42,7 @@ namespace BT002.EventHandlers
             ViewState vs = null;
             if (!string.IsNullOrEmpty(viewState))
             {
+                SettingEventHandler1.EnsureViewStateTypes(viewState);
                 var settings = new JsonSerializerSettings()
                 {
                     TypeNameHandling = TypeNameHandling.Auto,

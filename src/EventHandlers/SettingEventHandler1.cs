@@ -171,7 +171,7 @@ namespace BT002.EventHandlers
         /// cannot be resolved, or is not allowed by IsViewStateType. JSON that is not an object or
         /// array has no properties and passes without checks.
         /// </summary>
-        private static void EnsureViewStateTypes(string json)
+        internal static void EnsureViewStateTypes(string json)
         {
             var container = JToken.Parse(json) as JContainer;
             if (container == null)

@@ -174,7 +174,7 @@ namespace BT002.EventHandlers
         /// Throws JsonSerializationException on the first "$type" that is not a string, cannot be
         /// resolved, or is not allowed. Scalar JSON has no properties to check.
         /// </summary>
-        private static void EnsureViewStateTypes(string json)
+        internal static void EnsureViewStateTypes(string json)
         {
             var container = JToken.Parse(json) as JContainer;
             if (container == null)
