@@ -51,9 +51,7 @@ namespace BT002.EventHandlers
             }
             #endregion
 
-            var result = _actions[senderArgs.Action]
-                               .Invoke(senderArgs, vs, asyncSenderCallback);
-            return result;
+            return _actions[senderArgs.Action].Invoke(senderArgs, vs, asyncSenderCallback);
         }
 
         public override bool OnLoad(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
@@ -88,16 +86,14 @@ namespace BT002.EventHandlers
 
         public override bool OnGoBack(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
         {
-            ViewState viewState = (ViewState)vs;
-            _viewState = viewState;
+            _viewState = (ViewState)vs;
 
             return GoBack(senderArgs, vs, asyncSenderCallback);
         }
 
         public override bool OnGoNext(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
         {
-            ViewState viewState = (ViewState)vs;
-            _viewState = viewState;
+            _viewState = (ViewState)vs;
 
             BeforeGoingNextPage(vs);
 

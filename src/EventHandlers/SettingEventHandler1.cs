@@ -83,9 +83,8 @@ namespace BT002.EventHandlers
         /// <returns></returns>
         public override bool OnGoBack(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
         {
-            var viewState = (ViewState)vs;
             // The incoming state is cached so that a later LOAD shows the user's last choices.
-            _viewState = viewState;
+            _viewState = (ViewState)vs;
             return base.GoBack(senderArgs, vs, asyncSenderCallback);
         }
 
@@ -98,8 +97,7 @@ namespace BT002.EventHandlers
         /// <returns></returns>
         public override bool OnGoNext(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
         {
-            var viewState = (ViewState)vs;
-            _viewState = viewState;
+            _viewState = (ViewState)vs;
             // The command line is updated before navigation, so the next page sees these flags.
             BeforeGoingNextPage(vs);
             return base.GoNext(senderArgs, vs, asyncSenderCallback);
@@ -128,15 +126,15 @@ namespace BT002.EventHandlers
             }
             // The result is sent to the script callback as JSON through the host's InvokePost
             // instead of being called directly here.
-            CustomSciterHost.InvokePost(new Action(() =>
+            CustomSciterHost.InvokePost(() =>
             {
-                var result = new GenericSetup.EventHandlers.EventResult()
+                var result = new EventResult()
                 {
                     Succeed = true,
                     ViewState = _viewState
                 };
                 asyncSenderCallback.Call(new SciterValue(JsonConvert.SerializeObject(result)));
-            }));
+            });
             return base.OnLoad(senderArgs, vs, asyncSenderCallback);
         }
         /// <summary>

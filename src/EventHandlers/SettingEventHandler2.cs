@@ -88,9 +88,8 @@ namespace BT002.EventHandlers
         /// <returns></returns>
         public override bool OnGoBack(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
         {
-            var viewState = (ViewState)vs;
             // The incoming state is cached so that a later LOAD shows the user's last choices.
-            _viewState = viewState;
+            _viewState = (ViewState)vs;
             return base.GoBack(senderArgs, vs, asyncSenderCallback);
         }
 
@@ -103,8 +102,7 @@ namespace BT002.EventHandlers
         /// <returns></returns>
         public override bool OnGoNext(SenderArgs senderArgs, IViewState vs, SciterValue asyncSenderCallback)
         {
-            var viewState = (ViewState)vs;
-            _viewState = viewState;
+            _viewState = (ViewState)vs;
             // The flags are written before base.GoNext, so the next page and the installer see
             // this page's choices.
             BeforeGoingNextPage(vs);
@@ -133,7 +131,7 @@ namespace BT002.EventHandlers
             }
             // The serialized result carries the cached view state back to the page through the
             // script callback.
-            CustomSciterHost.InvokePost(new Action(() =>
+            CustomSciterHost.InvokePost(() =>
             {
                 var result = new EventResult()
                 {
@@ -141,7 +139,7 @@ namespace BT002.EventHandlers
                     ViewState = _viewState
                 };
                 asyncSenderCallback.Call(new SciterValue(JsonConvert.SerializeObject(result)));
-            }));
+            });
             return base.OnLoad(senderArgs, vs, asyncSenderCallback);
         }
         /// <summary>
