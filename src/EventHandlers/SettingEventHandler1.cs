@@ -20,11 +20,11 @@ namespace BT002.EventHandlers
         private Dictionary<string, Func<SenderArgs, IViewState, SciterValue, bool>> _actions = null;
         private ViewState _viewState;
 
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
         public SettingEventHandler1()
         {
-            /// <summary>
-            /// コンストラクタ
-            /// </summary>
             Initialize();
         }
 
