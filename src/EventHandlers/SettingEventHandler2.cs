@@ -61,7 +61,7 @@ namespace BT002.EventHandlers
         }
 
 
-        #region IEventBaseHandler
+        #region IBaseEventHandler
         /// <summary>
         /// イベントハンドラ初期化
         /// </summary>
